@@ -44,6 +44,15 @@ namespace ConsoleApplication2
             return new ExecuteHandler();
         }
     }
+    public class ExecuteHandler : ICallHandler
+    {
+
+        public object Invoke(System.Reflection.MethodInfo method, System.Func<object> next)
+        {
+            System.Console.WriteLine("执行" + method.Name);
+            return next();
+        }
+    }
     /// <summary>
     /// Placing the handler attribute on the interface applies ExecuteHandler to both Add and
     /// Delete.
