@@ -15,8 +15,8 @@ namespace ConsoleApplication2
             // the interface are routed to handlers; the attribute on the interface supplies them.
             container.Configure<Interception>().SetInterceptorFor<IRecordWriter>(new InterfaceInterceptor());
 
-            var classA = container.Resolve<IRecordWriter>();
-            classA.Add();
+            var recordWriter = container.Resolve<IRecordWriter>();
+            recordWriter.Add();
             System.Console.ReadLine();
         }
     }
